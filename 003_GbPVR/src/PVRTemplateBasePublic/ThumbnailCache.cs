@@ -46,7 +46,7 @@ namespace GBPVRX2
             if (dataDirectory == null)
             {
                 string currentDirectory = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-                currentDirectory = currentDirectory.Substring(0, currentDirectory.LastIndexOf("\\"));
+                currentDirectory = currentDirectory.Substring(0, currentDirectory.LastIndexOf(Path.DirectorySeparatorChar));
                 dataDirectory = currentDirectory;
                 try
                 {
@@ -74,16 +74,16 @@ namespace GBPVRX2
 			string destFile = GetMD5Hash(sourceFile);
             bool loadImage = true;
 
-            if (File.Exists(dataDirectory + "thumbnails\\" + destFile + ".jpg"))
+            if (File.Exists((dataDirectory + "thumbnails\\" + destFile + ".jpg").Replace('\\', Path.DirectorySeparatorChar)))
             {
-                if (File.GetLastWriteTime(sourceFile) > File.GetLastWriteTime(dataDirectory + "thumbnails\\" + destFile + ".jpg"))
+                if (File.GetLastWriteTime(sourceFile) > File.GetLastWriteTime((dataDirectory + "thumbnails\\" + destFile + ".jpg").Replace('\\', Path.DirectorySeparatorChar)))
                 {
                     loadImage=false;
                 }
 
                 if (loadImage)
                 {
-                    Image image = SkinHelper.loadImageFromFile(dataDirectory + "thumbnails\\" + destFile + ".jpg");
+                    Image image = SkinHelper.loadImageFromFile((dataDirectory + "thumbnails\\" + destFile + ".jpg").Replace('\\', Path.DirectorySeparatorChar));
                     thumbnailCache[sourceFile] = image;
                     thumbnailDisposeQueue.Enqueue(image);
                     while (thumbnailDisposeQueue.Count > 200)
@@ -107,10 +107,21 @@ namespace GBPVRX2
 
             int width = 120;
             int height = 120;
-			Image image = new Bitmap(width, height);
-			Graphics g = Graphics.FromImage(image);
+			Image thumbnail = new Bitmap(width, height);
+			Graphics g = Graphics.FromImage(thumbnail);
 
-            return image;
+            // draw the source image scaled to fit, and save it where the cache looks for it
+            Image source = SkinHelper.loadImageFromFile(sourceFile);
+            if (source != null)
+            {
+                float scale = Math.Min((float)width / source.Width, (float)height / source.Height);
+                g.DrawImage(source, (width - source.Width * scale) / 2, (height - source.Height * scale) / 2, source.Width * scale, source.Height * scale);
+                source.Dispose();
+                string thumbnailFile = (dataDirectory + "thumbnails\\" + destFile + ".jpg").Replace('\\', Path.DirectorySeparatorChar);
+                Directory.CreateDirectory(Path.GetDirectoryName(thumbnailFile));
+                thumbnail.Save(thumbnailFile, ImageFormat.Jpeg);
+            }
+            return thumbnail;
 		}
 	}
 }

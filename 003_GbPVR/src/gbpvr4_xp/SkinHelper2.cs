@@ -23,11 +23,11 @@ namespace GBPVRX2
 			currentScreenSize=defaultScreenSize;
 
 			// load the skin XML file, if the specific skin doesn't have it, load the default skin file
-			String filepath=skinRoot+currentSkinDirectory+filename;
+			String filepath=(skinRoot+currentSkinDirectory+filename).Replace('\\', Path.DirectorySeparatorChar);
 			if (!File.Exists(filepath)) {
 				GBPVR.Public.Logger.Warning("requested skin file not found: "+skinRoot+currentSkinDirectory+filename);
-				if (File.Exists(skinRoot+defaultSkinDirectory+filename)) {
-				    filepath=skinRoot+defaultSkinDirectory+filename;
+				if (File.Exists((skinRoot+defaultSkinDirectory+filename).Replace('\\', Path.DirectorySeparatorChar))) {
+				    filepath=(skinRoot+defaultSkinDirectory+filename).Replace('\\', Path.DirectorySeparatorChar);
 					GBPVR.Public.Logger.Warning("using file from default skin instead: "+filepath);
 				}
 			}
@@ -36,7 +36,7 @@ namespace GBPVRX2
 
 			// load the skin's base settings file
 			baseSkinDocument=new XmlDocument();
-			baseSkinDocument.Load(skinRoot+currentSkinDirectory+"baseskin.xml");
+			baseSkinDocument.Load((skinRoot+currentSkinDirectory+"baseskin.xml").Replace('\\', Path.DirectorySeparatorChar));
 
 			try {
 				// get the defaults
@@ -154,8 +154,8 @@ namespace GBPVRX2
 			Image returnableImage=null;
 			try {
 				// maybe we need to merge the filename with the resource directory name
-				if (File.Exists(resourceDirectory+filename)) {
-					filename=resourceDirectory+filename;
+				if (File.Exists((resourceDirectory+filename).Replace('\\', Path.DirectorySeparatorChar))) {
+					filename=(resourceDirectory+filename).Replace('\\', Path.DirectorySeparatorChar);
 				}
 
 				if (File.Exists(filename)) {
@@ -1230,7 +1230,7 @@ namespace GBPVRX2
 							if (imageCache.ContainsKey(cacheKey)) {
 								tempImage2=(Image) imageCache[cacheKey];
 							} else {
-								string filepath=resDirectory+filename;
+								string filepath=(resDirectory+filename).Replace('\\', Path.DirectorySeparatorChar);
 								GBPVR.Public.Logger.Verbose("Skinhelper loading image from file: "+filepath);
 								if (!File.Exists(filepath)) {
 									GBPVR.Public.Logger.Verbose("file not found");

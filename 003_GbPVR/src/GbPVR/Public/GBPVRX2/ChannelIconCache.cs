@@ -38,9 +38,9 @@ namespace GBPVRX2
             {
                 try
                 {
-                    if (File.Exists(channelPic + extension))
+                    if (File.Exists((channelPic + extension).Replace('\\', Path.DirectorySeparatorChar)))
                     {
-                        icon = SkinHelper.loadImageFromFile(channelPic + extension);
+                        icon = SkinHelper.loadImageFromFile((channelPic + extension).Replace('\\', Path.DirectorySeparatorChar));
                         break;
                     }
                 }
@@ -68,9 +68,9 @@ namespace GBPVRX2
                             {
                                 try
                                 {
-                                    if (File.Exists(plainPic + extension))
+                                    if (File.Exists((plainPic + extension).Replace('\\', Path.DirectorySeparatorChar)))
                                     {
-                                        icon = SkinHelper.loadImageFromFile(plainPic + extension);
+                                        icon = SkinHelper.loadImageFromFile((plainPic + extension).Replace('\\', Path.DirectorySeparatorChar));
                                         break;
                                     }
                                 }
