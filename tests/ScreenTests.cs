@@ -176,6 +176,35 @@ namespace GBPVR.Tests
         }
 
         [Fact]
+        public void ButtonListTaskRunsTheCommandSetsOfItsButtons()
+        {
+            ArrayList buttonData = new ArrayList();
+            Hashtable recordings = new Hashtable();
+            recordings["label"] = "Recordings";
+            recordings["command1"] = "recordings";
+            Hashtable guide = new Hashtable();
+            guide["label"] = "Guide";
+            guide["command1"] = "guide";
+            guide["command2"] = "epg";
+            Hashtable music = new Hashtable();
+            music["label"] = "Music";
+            music["commands"] = new ArrayList(new string[] { "music", "radio" });
+            buttonData.Add(recordings);
+            buttonData.Add(guide);
+            buttonData.Add(music);
+
+            UiButtonListTask task = new UiButtonListTask("Main", buttonData);
+            task.Activate();
+            Assert.Equal(1 + 5 + 3, task.GetRenderList().Count);
+            Key(task, Keys.Down);
+            Key(task, Keys.Enter);
+            Key(task, Keys.Down);
+            Key(task, Keys.Enter);
+            Assert.Equal(new string[] { "RunCommandSet guide", "RunCommandSet epg", "RunCommandSet music", "RunCommandSet radio" },
+                helper.calls.GetRange(1, 4).ToArray(typeof(string)));
+        }
+
+        [Fact]
         public void MessageBoxWithoutButtonsSwallowsTheKeys()
         {
             PopupMessageBox box = new PopupMessageBox(popupCallback, "Please wait");

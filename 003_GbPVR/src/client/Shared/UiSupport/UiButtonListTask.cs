@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace GBPVRX2
 {
-    class UiButtonListTask : BaseButtonListUiTask
+    public class UiButtonListTask : BaseButtonListUiTask
     {
         private String name;
         private ArrayList buttonData;
