@@ -30,17 +30,17 @@ namespace GBPVR.Tests
             SaveImage(Path.Combine(logos, "ITV.jpeg"), 12, 8, Color.Blue, ImageFormat.Jpeg);
             SaveImage(Path.Combine(logos, "Film4.png"), 13, 8, Color.Blue, ImageFormat.Png);
 
-            Assert.Equal(10, ChannelIconCache.GetIcon(new Channel(9001, "BBC One")).Width);
-            Assert.Equal(11, ChannelIconCache.GetIcon(new Channel(9002, "News: 24/7")).Width);
-            Assert.Equal(12, ChannelIconCache.GetIcon(new Channel(9003, "ITV")).Width);
+            Assert.Equal(10, ChannelIconCache.GetIcon(new Channel(9001, "BBC One", 0)).Width);
+            Assert.Equal(11, ChannelIconCache.GetIcon(new Channel(9002, "News: 24/7", 0)).Width);
+            Assert.Equal(12, ChannelIconCache.GetIcon(new Channel(9003, "ITV", 0)).Width);
             // a guide lookup prefix is taken off when there is no logo for the full name
-            Image film = ChannelIconCache.GetIcon(new Channel(9004, "104 Film4"));
+            Image film = ChannelIconCache.GetIcon(new Channel(9004, "104 Film4", 0));
             Assert.Equal(13, film.Width);
-            Assert.Null(ChannelIconCache.GetIcon(new Channel(9005, "Dave ja vu")));
-            Assert.Null(ChannelIconCache.GetIcon(new Channel(9006, "0 Film4")));
+            Assert.Null(ChannelIconCache.GetIcon(new Channel(9005, "Dave ja vu", 0)));
+            Assert.Null(ChannelIconCache.GetIcon(new Channel(9006, "0 Film4", 0)));
 
             File.Delete(Path.Combine(logos, "Film4.png"));
-            Assert.Same(film, ChannelIconCache.GetIcon(new Channel(9004, "104 Film4")));
+            Assert.Same(film, ChannelIconCache.GetIcon(new Channel(9004, "104 Film4", 0)));
         }
 
         [Fact]

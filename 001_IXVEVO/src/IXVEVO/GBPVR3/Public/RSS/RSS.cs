@@ -676,7 +676,7 @@ namespace GBPVR.RSS
 			Logger.Verbose("RSS Feed: SaveToFile()");
 
 			if (fileLocation == null || fileLocation == "") {
-				rssfeed.Write(Path.Combine(GetInstallDir(), "web\\public\\" + fileName + ".xml"));
+				rssfeed.Write(Path.Combine(GetInstallDir(), ("web\\public\\" + fileName + ".xml").Replace('\\', Path.DirectorySeparatorChar)));
 			} else {
 				rssfeed.Write(Path.Combine(fileLocation, fileName + ".xml"));	
 			}
