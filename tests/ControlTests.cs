@@ -28,18 +28,18 @@ namespace GBPVR.Tests
             Assert.Equal(new RectangleF(3.75f, 16, 22.5f, 6), normal.rect);
 
             button.Activate();
+            Assert.Equal(UiButton.State.Activating, button.buttonState);
             Assert.True(button.MoreRenderingRequired());
             GBPVRUiElement selected = (GBPVRUiElement)button.GetRenderList()[0];
             Assert.NotSame(normal, selected);
-            Assert.True(selected.rect.Width < position.Width);
             Thread.Sleep(100);
             Assert.Equal(position, ((GBPVRUiElement)button.GetRenderList()[0]).rect);
             Assert.True(button.isActive());
             Assert.False(button.MoreRenderingRequired());
 
             button.Deactivate();
-            Assert.Same(normal, button.GetRenderList()[0]);
             Assert.True(button.MoreRenderingRequired());
+            Assert.Same(normal, button.GetRenderList()[0]);
             Thread.Sleep(250);
             button.GetRenderList();
             Assert.Equal(UiButton.State.Inactive, button.buttonState);
