@@ -87,10 +87,10 @@ namespace NativeUtilities
                 case "VMR9 Custom": rendererType = RENDERER_VMR9; customRender = true; break;
                 case "VMR7": rendererType = RENDERER_VMR7; break;
                 case "Overlay": rendererType = RENDERER_OVERLAY; break;
-                case "Overlay Custom": rendererType = RENDERER_OVERLAY_CUSTOM; customRender = true; break;
+                case "Overlay Custom": rendererType = RENDERER_OVERLAY_CUSTOM; break;
                 case "XCard": rendererType = RENDERER_XCARD; break;
-                case "PVR350": rendererType = RENDERER_PVR350; usePVR350Playback = true; break;
-                case "EVR": rendererType = RENDERER_EVR; customRender = true; break;
+                case "PVR350": rendererType = RENDERER_PVR350; break;
+                case "EVR": rendererType = RENDERER_EVR; break;
                 default: rendererType = RENDERER_VMR9; break;
             }
             playbackState = PLAYING_NONE;
