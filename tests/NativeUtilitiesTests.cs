@@ -150,8 +150,7 @@ namespace GBPVR.Tests
         [Fact]
         public void RecordersCreateTheRecordingOrGiveTheError()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "gbpvr-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = SkinTest.TempDir();
             string unwritable = Path.Combine(dir, "missing", "x.ts");
 
             int blocks = NativeMethods.liveBlocks;

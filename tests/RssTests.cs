@@ -23,7 +23,7 @@ namespace GBPVR.Tests
         // what GB-PVR's installer leaves: the registry entry and config.xml in the install directory
         static string MakeInstallDirectory()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "gbpvr-rss-" + Guid.NewGuid().ToString("N"));
+            string dir = SkinTest.TempDir();
             Directory.CreateDirectory(Path.Combine(dir, "recordings", "News"));
             File.WriteAllText(Path.Combine(dir, "config.xml"),
                 "<settings><RecordingsDirectory>" + Path.Combine(dir, "recordings") + "</RecordingsDirectory></settings>");

@@ -38,7 +38,7 @@ namespace GBPVR.Tests
             SkinHelper2.SetCurrentScreenSize(new Size(720, 576));
         }
 
-        protected static string TempDir()
+        internal static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "gbpvr-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
