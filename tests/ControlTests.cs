@@ -68,6 +68,7 @@ namespace GBPVR.Tests
             screenName.SetArgs(args);
             Assert.True(screenName.needsRendering());
             Assert.NotEqual(before, Pixels((Bitmap)element.image));
+            Assert.Equal(Pixels((Bitmap)((GBPVRUiElement)new UiStatic(skin, "ScreenName", args).GetRenderList()[0]).image), Pixels((Bitmap)element.image));
         }
 
         public static string Pixels(Bitmap image)

@@ -115,7 +115,8 @@ namespace GBPVR.Tests
 
             media = MediaHelper.initializeRender("PVR350");
             media.DVDToggleSubtitles();
-            Assert.Equal(0L, *(long*)DirectShowHelperBase.lastCreated);
+            Assert.False(((DirectShowPlayerBase*)DirectShowHelperBase.lastCreated)->subtitles);
+            Assert.False(((DirectShowHelperXCard*)DirectShowHelperBase.lastCreated)->subtitles);
         }
 
         [Fact]

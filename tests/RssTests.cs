@@ -126,7 +126,7 @@ namespace GBPVR.Tests
             Assert.Equal("Deleted_Recordings", deleted.SelectSingleNode("/rss/channel/title").InnerText);
             Assert.Equal("Gone", Items(deleted)[0]["title"].InnerText);
             Assert.Single(Items(deleted));
-            Assert.Equal("In-Progress_Recordings", Load(new RSS().genRss(false, "in-progress", false)).SelectSingleNode("/rss/channel/title").InnerText);
+            Assert.Equal("In-Progress_Recordings", Load(new RSS().genRss(false, "in-progress", null, false, LocalIP, false)).SelectSingleNode("/rss/channel/title").InnerText);
 
             XmlDocument none = Load(new RSS().genRss(false, "conflict", null, false, LocalIP, false));
             Assert.Equal("No Feeds Available For: conflict", none.SelectSingleNode("/rss/channel/title").InnerText);

@@ -250,9 +250,9 @@ namespace GBPVR.Tests
             Assert.False(box.OnUiClick(new PointF(1, 1)));
 
             GBPVRUiElement background = (GBPVRUiElement)renderList[0];
-            Image before = background.image;
             box.setMessage("Delete all?");
-            Assert.NotSame(before, background.image);
+            GBPVRUiElement fresh = (GBPVRUiElement)new PopupMessageBox(popupCallback, "Delete all?", "Yes", "No").GetRenderList()[0];
+            Assert.Equal(ControlTests.Pixels((Bitmap)fresh.image), ControlTests.Pixels((Bitmap)background.image));
             Assert.True(box.needsRendering());
             Assert.Equal("Delete all?", box.getDescription());
         }

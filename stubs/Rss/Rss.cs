@@ -36,13 +36,10 @@ namespace Rss
                     WriteElement(writer, "title", item.Title);
                     WriteElement(writer, "link", item.Link);
                     WriteElement(writer, "description", item.Description);
-                    if (item.Guid != null)
-                    {
-                        writer.WriteStartElement("guid");
-                        writer.WriteAttributeString("isPermaLink", item.Guid.PermaLink ? "true" : "false");
-                        writer.WriteString(item.Guid.Name);
-                        writer.WriteEndElement();
-                    }
+                    writer.WriteStartElement("guid");
+                    writer.WriteAttributeString("isPermaLink", item.Guid.PermaLink ? "true" : "false");
+                    writer.WriteString(item.Guid.Name);
+                    writer.WriteEndElement();
                     WriteElement(writer, "pubDate", item.PubDate);
                     if (item.Enclosure != null)
                     {
@@ -64,7 +61,6 @@ namespace Rss
         {
             if (value is DateTime)
             {
-                if ((DateTime)value == DateTime.MinValue) return;
                 value = Rfc822DateTime.ToString((DateTime)value);
             }
             if (value is Uri)
