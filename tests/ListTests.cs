@@ -260,6 +260,10 @@ namespace GBPVR.Tests
             Key(Keys.Prior);
             Key(Keys.Home);
             Assert.True(helper.calls.Contains("ReturnToMainMenu"));
+
+            list.setItemList(new ArrayList());
+            list.suggestSelectionIndex(0);
+            Assert.Equal(0, list.getSelectedItemIndex());
         }
 
         [Fact]
@@ -309,6 +313,9 @@ namespace GBPVR.Tests
             Assert.Equal(1, callback.exitLeft);
             Assert.True(simple.OnUiDoubleClick(Centre((GBPVRUiElement)renderList[2])));
             Assert.Same(simple.getItemList()[2], callback.activated[1]);
+            simple.setItemList(new ArrayList());
+            simple.OnKeyDown(new KeyEventArgs(Keys.Enter));
+            Assert.Equal(2, callback.activated.Count);
         }
     }
 }

@@ -248,6 +248,8 @@ namespace GBPVR.Tests
             Assert.True(box.OnUiClick(Centre((GBPVRUiElement)box.GetRenderList()[2])));
             Assert.Equal("No", popupCallback.commands[3]);
             Assert.False(box.OnUiClick(new PointF(1, 1)));
+            Key(box, Keys.Escape);
+            Assert.Equal("Close", popupCallback.commands[4]);
 
             GBPVRUiElement background = (GBPVRUiElement)renderList[0];
             box.setMessage("Delete all?");

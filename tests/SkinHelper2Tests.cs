@@ -23,6 +23,9 @@ namespace GBPVR.Tests
   <CommonImages>
     <CommonImage name='Corner'><DrawRect loc='90,90' size='10,10' fillColor='Magenta' /></CommonImage>
   </CommonImages>
+  <CompositeImages>
+    <CompositeImage name='Frame' size='10,10'><Element name='Inner' loc='1,2' size='3,4' /></CompositeImage>
+  </CompositeImages>
   <Placements><Placement name='Card' loc='10,20' /></Placements>
 </settings>";
 
@@ -37,6 +40,10 @@ namespace GBPVR.Tests
       <DrawText loc='0,22' size='50,26' align='Left' text='@title' textStyle='Title' />
       <DrawTextWithOutline loc='50,22' size='50,26' align='Center' valign='Center' text='XX' textStyle='Title' borderColor='Yellow' outlineWidth='2' />
       <DrawRect loc='50,50' size='40,40' fillColor='Black' visible='@hidden' />
+    </CompositeImage>
+    <CompositeImage name='Gap' size='10,10'>
+      <DrawImage loc='0,0' size='50,50' filename='gone.png' />
+      <DrawRect loc='50,50' size='50,50' fillColor='Red' />
     </CompositeImage>
     <CompositeImage name='SimpleListNormal' size='40,5'><DrawCommonImage name='Corner' /></CompositeImage>
     <CompositeImage name='SimpleListSelected' size='40,5'><DrawRect loc='0,0' size='100,100' fillColor='Red' /></CompositeImage>
@@ -118,6 +125,22 @@ namespace GBPVR.Tests
 
             // a screen file that the current skin lacks comes from the default skin
             Assert.Equal(new RectangleF(1, 2, 3, 4), new SkinHelper2("fallback.xml").getPlacementRect("Only"));
+        }
+
+        [Fact]
+        public void FallsBackWhereTheSkinLacksAnEntry()
+        {
+            MakeTestSkin();
+            SkinHelper2 skin = new SkinHelper2(@"screens\screen.xml");
+
+            Assert.Equal(new RectangleF(1, 2, 3, 4), skin.getNamedImageElementRects("Frame")["Inner"]);
+            Assert.Equal(new RectangleF(0, 0, 100, 100), skin.getPlacementRect("Nowhere"));
+            Assert.Equal(new PointF(0, 0), skin.getPlacementPos("Nowhere"));
+            Assert.Equal(new SizeF(100, 100), skin.getNamedImageRelativeSize("Nothing"));
+            Assert.Equal(new Size(720, 576), skin.getNamedImagePixelSize("Nothing"));
+            Assert.Equal(new Size(20, 20), skin.getNamedImage("Nothing", new Hashtable()).Size);
+            // an image file that the skin names and lacks is left out, and the rest is drawn
+            Assert.Equal(Color.Red.ToArgb(), ((Bitmap)skin.getNamedImage("Gap", new Hashtable())).GetPixel(54, 43).ToArgb());
         }
 
         public static int CountPixels(Bitmap image, Rectangle area, Func<Color, bool> match)

@@ -529,6 +529,7 @@ namespace GBPVRX2
 
 			if (node==null) {
 				GBPVR.Public.Logger.Warning("node not found: "+xpath);
+				return new RectangleF(0, 0, 100, 100);
 			}
 
 			String loc=node.Attributes.GetNamedItem("loc").InnerText;
@@ -575,6 +576,7 @@ namespace GBPVRX2
 			}
 			if (node==null) {
 				GBPVR.Public.Logger.Error("Failed to find node: "+xpath);
+				return new PointF(0, 0);
 			}
 
 			String loc=node.Attributes.GetNamedItem("loc").InnerText;
@@ -593,6 +595,7 @@ namespace GBPVRX2
 			}
 			if (node==null) {
 				GBPVR.Public.Logger.Error("Failed to find node: "+xpath);
+				return new SizeF(100, 100);
 			}
 
 			String size=node.Attributes.GetNamedItem("size").InnerText;
@@ -607,11 +610,11 @@ namespace GBPVRX2
 			// find all elements within this image
 			String xpath="/settings/CompositeImages/CompositeImage[@name=\""+name+"\"]/Element";
 			XmlNodeList nodeList=document.SelectNodes(xpath);
-			if (nodeList==null) {
+			if (nodeList.Count==0) {
 				if (baseSkinDocument!=null) {
 					nodeList=baseSkinDocument.SelectNodes(xpath);
 				}
-				if (nodeList==null) {
+				if (nodeList.Count==0) {
 					GBPVR.Public.Logger.Error("Unable to find named image elements rects: "+xpath);
 				}
 			}
@@ -643,6 +646,7 @@ namespace GBPVRX2
 			}
 			if (node==null) {
 				GBPVR.Public.Logger.Error("Failed to find node: "+xpath);
+				return currentScreenSize;
 			}
 
 			String size=node.Attributes.GetNamedItem("size").InnerText;
@@ -661,6 +665,7 @@ namespace GBPVRX2
 			}
 			if (node==null) {
 				GBPVR.Public.Logger.Error("Failed to find node: "+xpath);
+				return getNamedImage((Image) null, name, parameters);
 			}
 
 			String size=node.Attributes.GetNamedItem("size").InnerText;
@@ -1234,6 +1239,7 @@ namespace GBPVRX2
 								GBPVR.Public.Logger.Verbose("Skinhelper loading image from file: "+filepath);
 								if (!File.Exists(filepath)) {
 									GBPVR.Public.Logger.Verbose("file not found");
+									continue;
 								}
 								FileStream stream=new FileStream(filepath, FileMode.Open, FileAccess.Read);
 								tempImage2=System.Drawing.Image.FromStream(stream);

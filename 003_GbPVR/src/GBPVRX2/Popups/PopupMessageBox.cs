@@ -141,7 +141,7 @@ namespace GBPVRX2.Popups
 				return true;
 			}
 			if (e.KeyData == Keys.Escape){
-				if (GBPVRX2.SkinHelper2.animationEnabled()){
+				if (GBPVRX2.SkinHelper2.animationEnabled() && PluginHelperFactory.getPluginHelper().GetActiveVideoPlayer() == null){
 					animationStartTime = GBPVRX2.SkinHelper2.GetAnimationTime();
 					deactivating = true;
 				}

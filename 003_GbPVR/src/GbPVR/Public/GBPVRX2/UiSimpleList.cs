@@ -504,6 +504,7 @@ namespace GBPVRX2.UiSupport
                         }
                         break;
                     case System.Windows.Forms.Keys.Enter:
+                        if (this.containerList.Count == 0 && this.itemList.Count == 0) break;
                         Object selectedObject = null;
                         Logger.Verbose("selectedIndex = "+this.selectedIndex);
                         if (this.selectedIndex >= this.containerList.Count)

@@ -513,7 +513,7 @@ namespace GBPVRX2.UiSupport
             }
             else
             {
-                selectedIndex = itemList.Count + containerList.Count - 1;
+                selectedIndex = Math.Max(0, itemList.Count + containerList.Count - 1);
             }
             try
             {
