@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
 using GBPVR.Backend.Common;
 using GBPVR.Public;
@@ -68,14 +70,16 @@ namespace GBPVR.Tests
         [Fact]
         public void WithoutAFilterWritesOneFeedFilePerStatus()
         {
+            string folder = Path.Combine(install, "feeds");
+            Directory.CreateDirectory(folder);
+            Assert.Null(new RSS().genRss(false, null, folder, false, LocalIP, true));
+            Assert.Empty(Directory.GetFiles(folder));
             Add(1, 1, 0, 0, "Film", "Part 2", evening, null);
             Add(2, 2, 0, 1, "News", null, evening.AddHours(-2), "News");
             Add(3, 1, 0, 0, "Another Film", null, evening, null);
             Add(4, 1, 2, 0, "Late Show", null, evening, recordingFile);
             Add(5, 3, 3, 2, "Quiz", null, evening, "Quiz");
             Add(6, 1, 6, 0, "Gone", null, evening, null);
-            string folder = Path.Combine(install, "feeds");
-            Directory.CreateDirectory(folder);
 
             Assert.Null(new RSS().genRss(false, null, folder, false, LocalIP, true));
 
@@ -164,17 +168,36 @@ namespace GBPVR.Tests
         public void Rfc822DatesAreReadInEachZoneForm()
         {
             DateTime utc = new DateTime(2026, 12, 10, 12, 0, 0);
-            Assert.Equal(utc, Rfc822DateTime.FromString("Thu, 10 Dec 2026 13:00:00 +0100").ToUniversalTime());
-            Assert.Equal(utc.AddMinutes(150), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 -0230").ToUniversalTime());
-            Assert.Equal(utc, Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 GMT"));
-            Assert.Equal(utc, Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 Z"));
-            Assert.Equal(utc.AddHours(1), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 A"));
-            Assert.Equal(utc.AddHours(-12), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 Y"));
-            Assert.Equal(utc.AddHours(5), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 EST"));
-            Assert.Equal(utc.AddHours(7), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 PDT"));
-
-            int offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
-            Assert.Equal("Thu, 10 Dec 2026 12:00:00 " + (offset < 0 ? "-" : "+") + Math.Abs(offset).ToString("00") + "00", Rfc822DateTime.ToString(utc));
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                // away from UTC, in zones a half hour off, one of them a summer hour ahead
+                foreach (string[] zone in new string[][] { new string[] { "Asia/Kolkata", "+0530", "+0530" }, new string[] { "America/St_Johns", "-0330", "-0230" } })
+                {
+                    Environment.SetEnvironmentVariable("TZ", zone[0]);
+                    TimeZoneInfo.ClearCachedData();
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    Assert.Equal(utc, Rfc822DateTime.FromString("Thu, 10 Dec 2026 13:00:00 +0100"));
+                    Assert.Equal(utc.AddMinutes(150), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 -0230"));
+                    // in a culture of other names and separators
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+                    Assert.Equal("Thu, 10 Dec 2026 12:00:00 " + zone[1], Rfc822DateTime.ToString(utc));
+                    Assert.Equal("Fri, 10 Jul 2026 12:00:00 " + zone[2], Rfc822DateTime.ToString(new DateTime(2026, 7, 10, 12, 0, 0)));
+                }
+                Assert.Equal(utc, Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 GMT"));
+                Assert.Equal(utc, Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 Z"));
+                Assert.Equal(utc.AddHours(1), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 A"));
+                Assert.Equal(utc.AddHours(-12), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 Y"));
+                Assert.Equal(utc.AddHours(5), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 EST"));
+                Assert.Equal(utc.AddHours(7), Rfc822DateTime.FromString("Thu, 10 Dec 2026 12:00:00 PDT"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace GBPVR.RSS 
 {
@@ -22,6 +23,10 @@ namespace GBPVR.RSS
 				{
 					temp = temp.ToUniversalTime();
 				}
+				else if (temp.Kind == DateTimeKind.Local)
+				{
+					temp = temp.ToUniversalTime();
+				}
 				return temp;
 			} 
 			catch (Exception ex) 
@@ -29,7 +34,7 @@ namespace GBPVR.RSS
 				Trace.WriteLine(ex.Message);
 			}
 
-			temp = Convert.ToDateTime(date.Substring(0, lastSpace));
+			temp = Convert.ToDateTime(date.Substring(0, lastSpace), CultureInfo.InvariantCulture);
 			if (date[lastSpace+1] == '+') 
 			{
 				int hours       = Convert.ToInt32(date.Substring(lastSpace + 2, 2));
@@ -179,14 +184,15 @@ namespace GBPVR.RSS
 
 		public static string ToString(DateTime date) 
 		{
-			int offset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
-			string postfix = "+" + offset.ToString().PadLeft(2, '0');
+			TimeSpan utcOffset = TimeZoneInfo.Local.GetUtcOffset(date);
+			int offset = utcOffset.Hours * 100 + utcOffset.Minutes;
+			string postfix = "+" + offset.ToString().PadLeft(4, '0');
 
 			if (offset < 0)
 			{
-				postfix = "-" + ((offset * -1).ToString().PadLeft(2, '0'));
+				postfix = "-" + ((offset * -1).ToString().PadLeft(4, '0'));
 			}
-			return (date.ToString("ddd, dd MMM yyyy HH:mm:ss " + postfix.PadRight(5, '0')));
+			return (date.ToString("ddd, dd MMM yyyy HH:mm:ss " + postfix, CultureInfo.InvariantCulture));
 		}
 	}
 }

@@ -304,7 +304,8 @@ namespace GBPVR.RSS
 			}
 			else
 			{
-				rssArray.Add(rss);
+				if (rss != null)
+					rssArray.Add(rss);
 				foreach(Rss.RssFeed rssItem in rssArray)
 				{
 					Rss.RssChannel channel = rssItem.Channels[0];
