@@ -97,6 +97,8 @@ namespace GBPVR.Tests
 
             media.DVDToggleSubtitles();
             Assert.True(player->subtitles);
+            Assert.False(media.DVDIsViewingMainTitle());
+            player->viewingMainTitle = true;
             Assert.True(media.DVDIsViewingMainTitle());
             Assert.False(media.DVDHasBookmark());
             Assert.False(media.DVDRestoreBookmark());

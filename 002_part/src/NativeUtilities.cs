@@ -238,7 +238,7 @@ namespace NativeUtilities
                 case RENDERER_VMR9:
                 case RENDERER_EVR:
                 case RENDERER_VMR7:
-                    return DirectShowPlayerBase.dshow_DVD_IsViewingMainMenu(((DirectShowPlayerBase * )this.directShowHelper));
+                    return DirectShowPlayerBase.dshow_DVD_IsViewingMainTitle(((DirectShowPlayerBase * )this.directShowHelper));
             }
 
             return false;

@@ -70,11 +70,11 @@ namespace NativeUtilities
         public int mouseClicks;
         public bool subtitles;
         public bool hasBookmark;
-        public bool notInMainMenu;
+        public bool viewingMainTitle;
 
         public static void dshow_DVD_MouseMove(DirectShowPlayerBase* pThis) { pThis->mouseMoves++; }
         public static void dshow_DVD_MouseClick(DirectShowPlayerBase* pThis) { pThis->mouseClicks++; }
-        public static bool dshow_DVD_IsViewingMainMenu(DirectShowPlayerBase* pThis) { return !pThis->notInMainMenu; }
+        public static bool dshow_DVD_IsViewingMainTitle(DirectShowPlayerBase* pThis) { return pThis->viewingMainTitle; }
         public static void dshow_DVD_ToggleSubtitles(DirectShowPlayerBase* pThis) { pThis->subtitles = !pThis->subtitles; }
         public static bool dshow_DVD_SaveBookmark(DirectShowPlayerBase* pThis) { pThis->hasBookmark = true; return true; }
         public static bool dshow_DVD_RestoreBookmark(DirectShowPlayerBase* pThis) { return pThis->hasBookmark; }
