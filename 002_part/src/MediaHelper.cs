@@ -119,6 +119,16 @@ namespace NativeUtilities
             overlayBitmap(image, true);
         }
 
+        // queues the image for the OSD thread; show false hides the overlay
+        public void overlayBitmap(System.Drawing.Image image, bool show)
+        {
+            hideOverlay = !show;
+            lock (osdImageQueue)
+            {
+                osdImageQueue.Enqueue(image);
+            }
+        }
+
         public bool wantsMenuImages()
         {
             switch (this.rendererType)

@@ -97,15 +97,5 @@ namespace NativeUtilities
             osdImageQueue = new System.Collections.Queue();
             directShowHelper = DirectShowHelperBase.create();
         }
-
-        // queues the image for the OSD thread; show false hides the overlay
-        public void overlayBitmap(System.Drawing.Image image, bool show)
-        {
-            hideOverlay = !show;
-            lock (osdImageQueue)
-            {
-                osdImageQueue.Enqueue(image);
-            }
-        }
     }
 }
