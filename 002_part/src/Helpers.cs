@@ -4,7 +4,7 @@ namespace NativeUtilities
 {
     public partial class FilterSettingsHelper
     {
-        public FilterSettingsHelper() : base() { }
+        public FilterSettingsHelper() { }
 
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }
@@ -19,7 +19,7 @@ namespace NativeUtilities
 
         private bool requiresTuner;
 
-        public unsafe GO7007Recorder() : base() { this.pGB = null; this.requiresRouting = true; }
+        public unsafe GO7007Recorder() { this.pGB = null; this.requiresRouting = true; }
 
         public string StartRecording(string cardType, int recordingSource, string videoStandard, int qualitySetting, int board, string filename, int channel, int countryCode, int tuningType, bool useStreamingEngineIfAvailable)
         {
@@ -57,37 +57,21 @@ namespace NativeUtilities
 
         protected unsafe void AddCommand(command* Command)
         {
-            command* current;
-            command* pCommandList;
-
-            unsafe
+            if (m_pCommandList != null)
             {
-                pCommandList = m_pCommandList;
-            }
-
-            if (pCommandList != null)
-            {
-                unsafe
+                command* current = m_pCommandList;
+                while (*(int*)((byte*)current + 8) != 0)
                 {
-                    {
-                        current = m_pCommandList;
-                        while (*(int*)((byte*)current + 8) != 0)
-                        {
-                            current = (command*)*(int*)((byte*)current + 8);
-                        }
-
-                        *(int*)((byte*)current + 8) = (int)Command;
-                        *(int*)((byte*)Command + 8) = 0;
-                    }
+                    current = (command*)*(int*)((byte*)current + 8);
                 }
+
+                *(int*)((byte*)current + 8) = (int)Command;
+                *(int*)((byte*)Command + 8) = 0;
             }
             else
             {
-                unsafe
-                {
-                    m_pCommandList = Command;
-                    *(int*)((byte*)Command + 8) = 0;
-                }
+                m_pCommandList = Command;
+                *(int*)((byte*)Command + 8) = 0;
             }
         }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
@@ -99,7 +83,7 @@ namespace NativeUtilities
         {
         }
 
-        public MDBCompactor() : base()
+        public MDBCompactor()
         {
         }
     }
@@ -108,38 +92,27 @@ namespace NativeUtilities
     {
         public int comPort;
 
-        public MyBlasterHelper() : base() { comPort = -1; }
+        public MyBlasterHelper() { comPort = -1; }
 
         public unsafe void Close()
         {
-            unsafe
-            {
-                NativeMethods.CloseHandle(NativeMethods.myHandle);
-            }
+            NativeMethods.CloseHandle(NativeMethods.myHandle);
         }
 
         public unsafe void SendCode(string code)
         {
             System.IntPtr buffer32 = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(code);
-            unsafe
+            byte* lpCode = (byte*)buffer32.ToPointer();
+
+            byte* _tmp_string = lpCode;
+
+            int index;
+            for (index = 0; *_tmp_string++ != '\0'; index += 1)
             {
-                byte* lpCode;
-                lpCode = (byte*)buffer32.ToPointer();
-
-                sbyte* _tmp_string = (sbyte*)lpCode;
-
-                int index;
-                unsafe
-                {
-                    for (index = 0; *_tmp_string++ != '\0'; index += 1)
-                    {
-                    }
-
-                    NativeMethods.blaster_send(NativeMethods.myHandle, index, lpCode);
-                    buffer32 = new System.IntPtr(lpCode);
-                    System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer32);
-                }
             }
+
+            NativeMethods.blaster_send(NativeMethods.myHandle, index, lpCode);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer32);
         }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }
@@ -148,11 +121,11 @@ namespace NativeUtilities
     {
         private static PowerManagementHelper singleton = null;
 
-        public PowerManagementHelper() : base() { }
+        public PowerManagementHelper() { }
 
         public static PowerManagementHelper getInstance()
         {
-            if (ReferenceEquals(singleton, null))
+            if (singleton == null)
             {
                 singleton = new PowerManagementHelper();
             }
@@ -177,7 +150,7 @@ namespace NativeUtilities
     {
         private unsafe IFilterGraph2* pGB;
 
-        public RemoteStream() : base() { }
+        public RemoteStream() { }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }
 
@@ -191,7 +164,7 @@ namespace NativeUtilities
         {
             if (hMappedMemory != (void*)(-1))
             {
-                NativeMethods.UnmapViewOfFile((void*)ringBufferCtrl);
+                NativeMethods.UnmapViewOfFile(ringBufferCtrl);
                 NativeMethods.CloseHandle(hMappedMemory);
                 NativeMethods.CloseHandle(hRingMutex);
 
@@ -213,54 +186,34 @@ namespace NativeUtilities
 
         public unsafe void Read(byte[] bArray, int size)
         {
-            int i;
-
             NativeMethods.WaitForSingleObject(hRingMutex, 10000);
-            int wPos;
-
-            unsafe
-            {
-                wPos = ringBufferCtrl->wPos;
-            }
+            int wPos = ringBufferCtrl->wPos;
 
             if (wPos + size > 1000000)
             {
-                int temp;
-                temp = 1000000 - wPos;
+                int temp = 1000000 - wPos;
                 int temp2 = size - temp;
 
                 for (int j = 0; j < temp; j++)
                 {
-                    unsafe
-                    {
-                        bArray[j] = ringBufferCtrl->bStream[j + ringBufferCtrl->wPos];
-                    }
+                    bArray[j] = ringBufferCtrl->bStream[j + ringBufferCtrl->wPos];
                 }
 
-                unsafe
+                for (int k = 0; k < temp2; k++)
                 {
-                    for (int k = 0; k < temp2; k++)
-                    {
-                        bArray[k + temp] = ringBufferCtrl->bStream[k];
-                    }
-
-                    ringBufferCtrl->wPos = temp2;
+                    bArray[k + temp] = ringBufferCtrl->bStream[k];
                 }
+
+                ringBufferCtrl->wPos = temp2;
             }
             else
             {
-                unsafe
+                for (int i = 0; i < size; i++)
                 {
-                    for (i = 0; i < size; i++)
-                    {
-                        bArray[i] = ringBufferCtrl->bStream[i + ringBufferCtrl->wPos];
-                    }
+                    bArray[i] = ringBufferCtrl->bStream[i + ringBufferCtrl->wPos];
                 }
 
-                unsafe
-                {
-                    ringBufferCtrl->wPos = ringBufferCtrl->wPos + size;
-                }
+                ringBufferCtrl->wPos = ringBufferCtrl->wPos + size;
             }
 
             NativeMethods.ReleaseMutex(hRingMutex);
@@ -280,7 +233,7 @@ namespace NativeUtilities
             return null;
         }
 
-        private unsafe RingBufferHelper() : base() 
+        private unsafe RingBufferHelper() 
         {
             ringBufferCtrl = null;
             hRingMutex = (void*)(-1);
@@ -291,7 +244,7 @@ namespace NativeUtilities
 
     public partial class SetupHelper
     {
-        public SetupHelper() : base() { }
+        public SetupHelper() { }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }
 
@@ -307,7 +260,7 @@ namespace NativeUtilities
 
         static unsafe USBUIRTHelper()
         {
-            handle = (void*)0;
+            handle = null;
         }
     }
 

@@ -6,7 +6,7 @@ namespace NativeUtilities
     {
         public unsafe DirectShowHelperBase* directShowHelper;
 
-        public DirectShowHolder() : base() { }
+        public DirectShowHolder() { }
     }
 
     public partial class MediaHelper
@@ -87,7 +87,7 @@ namespace NativeUtilities
             {
                 if (this.rendererType == RENDERER_XCARD)
                 {
-                    DirectShowHelperXCard.dshow_sendKeystrokePassThrough(((DirectShowHelperXCard * )this.directShowHelper), keycode);
+                    DirectShowHelperXCard.dshow_sendKeystrokePassThrough((DirectShowHelperXCard*)this.directShowHelper, keycode);
                 }
             }
         }
@@ -98,7 +98,7 @@ namespace NativeUtilities
             {
                 if (this.rendererType != RENDERER_XCARD)
                 {
-                    DirectShowPlayerBase.dshow_DVD_MouseMove(((DirectShowPlayerBase * )this.directShowHelper));
+                    DirectShowPlayerBase.dshow_DVD_MouseMove((DirectShowPlayerBase*)this.directShowHelper);
                 }
             }
         }
@@ -109,7 +109,7 @@ namespace NativeUtilities
             {
                 if (this.rendererType != RENDERER_XCARD)
                 {
-                    DirectShowPlayerBase.dshow_DVD_MouseClick(((DirectShowPlayerBase * )this.directShowHelper));
+                    DirectShowPlayerBase.dshow_DVD_MouseClick((DirectShowPlayerBase*)this.directShowHelper);
                 }
             }
         }
@@ -154,7 +154,7 @@ namespace NativeUtilities
             {
                 if (this.customRender)
                 {
-                    CAllocatorPresenter.disposeList((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ), disposeList);
+                    CAllocatorPresenter.disposeList((CAllocatorPresenter*)((long)this.directShowHelper + 9152), disposeList);
                 }
             }
         }
@@ -166,16 +166,15 @@ namespace NativeUtilities
                     case RENDERER_VMR9:
                         if (this.customRender)
                         {
-                            CAllocatorPresenter.setDirect3DRenderList((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ), renderList);
+                            CAllocatorPresenter.setDirect3DRenderList((CAllocatorPresenter*)((long)this.directShowHelper + 9152), renderList);
                         }
 
                         break;
                     case RENDERER_EVR:
-                        CAllocatorPresenter.setDirect3DRenderList((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ), renderList);
+                        CAllocatorPresenter.setDirect3DRenderList((CAllocatorPresenter*)((long)this.directShowHelper + 9152), renderList);
                         break;
                     case RENDERER_OVERLAY_CUSTOM:
-                        CAllocatorPresenter.setDirect3DRenderList((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper )
-                                                                            + 9156)     ), renderList);
+                        CAllocatorPresenter.setDirect3DRenderList((CAllocatorPresenter*)((long)this.directShowHelper + 9156), renderList);
                         break;
             }
         }
@@ -186,7 +185,7 @@ namespace NativeUtilities
             {
                 if (this.customRender)
                 {
-                    CAllocatorPresenter.setDirect3DOSDRenderList((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ), renderList);
+                    CAllocatorPresenter.setDirect3DOSDRenderList((CAllocatorPresenter*)((long)this.directShowHelper + 9152), renderList);
                 }
             }
         }
@@ -197,7 +196,7 @@ namespace NativeUtilities
             {
                 if (this.customRender)
                 {
-                    CAllocatorPresenter.setMenuImage((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ), background, foreground, alpha);
+                    CAllocatorPresenter.setMenuImage((CAllocatorPresenter*)((long)this.directShowHelper + 9152), background, foreground, alpha);
                 }
             }
         }
@@ -208,7 +207,7 @@ namespace NativeUtilities
             {
                 if (this.customRender)
                 {
-                    CAllocatorPresenter.refreshMenuImages((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ));
+                    CAllocatorPresenter.refreshMenuImages((CAllocatorPresenter*)((long)this.directShowHelper + 9152));
                 }
             }
         }
@@ -219,7 +218,7 @@ namespace NativeUtilities
             {
                 if (this.customRender)
                 {
-                    CAllocatorPresenter.refreshVideoAndOSD((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ));
+                    CAllocatorPresenter.refreshVideoAndOSD((CAllocatorPresenter*)((long)this.directShowHelper + 9152));
                 }
             }
         }
@@ -230,7 +229,7 @@ namespace NativeUtilities
             {
                 if (this.customRender)
                 {
-                    CAllocatorPresenter.refreshMenusAndVideoAndOSD((   ( CAllocatorPresenter * ) ( (   ( long ) this.directShowHelper ) + 9152)   ));
+                    CAllocatorPresenter.refreshMenusAndVideoAndOSD((CAllocatorPresenter*)((long)this.directShowHelper + 9152));
                 }
             }
         }
@@ -248,7 +247,7 @@ namespace NativeUtilities
                 case RENDERER_VMR9:
                 case RENDERER_EVR:
                 case RENDERER_VMR7:
-                    return DirectShowPlayerBase.dshow_DVD_IsViewingMainTitle(((DirectShowPlayerBase * )this.directShowHelper));
+                    return DirectShowPlayerBase.dshow_DVD_IsViewingMainTitle((DirectShowPlayerBase*)this.directShowHelper);
             }
 
             return false;
@@ -262,10 +261,10 @@ namespace NativeUtilities
                 case RENDERER_VMR9:
                 case RENDERER_EVR:
                 case RENDERER_VMR7:
-                    DirectShowPlayerBase.dshow_DVD_ToggleSubtitles(((DirectShowPlayerBase * )this.directShowHelper));
+                    DirectShowPlayerBase.dshow_DVD_ToggleSubtitles((DirectShowPlayerBase*)this.directShowHelper);
                     break;
                 case RENDERER_XCARD:
-                    DirectShowHelperXCard.dshow_DVD_ToggleSubtitles(((DirectShowHelperXCard * )this.directShowHelper));
+                    DirectShowHelperXCard.dshow_DVD_ToggleSubtitles((DirectShowHelperXCard*)this.directShowHelper);
                     break;
             }
         }
@@ -278,7 +277,7 @@ namespace NativeUtilities
                 case RENDERER_VMR9:
                 case RENDERER_EVR:
                 case RENDERER_VMR7:
-                    return DirectShowPlayerBase.dshow_DVD_SaveBookmark(((DirectShowPlayerBase * )this.directShowHelper));
+                    return DirectShowPlayerBase.dshow_DVD_SaveBookmark((DirectShowPlayerBase*)this.directShowHelper);
             }
 
             return false;
@@ -292,7 +291,7 @@ namespace NativeUtilities
                 case RENDERER_VMR9:
                 case RENDERER_EVR:
                 case RENDERER_VMR7:
-                    return DirectShowPlayerBase.dshow_DVD_RestoreBookmark(((DirectShowPlayerBase * )this.directShowHelper));
+                    return DirectShowPlayerBase.dshow_DVD_RestoreBookmark((DirectShowPlayerBase*)this.directShowHelper);
             }
 
             return false;
@@ -306,7 +305,7 @@ namespace NativeUtilities
                 case RENDERER_VMR9:
                 case RENDERER_EVR:
                 case RENDERER_VMR7:
-                    return DirectShowPlayerBase.dshow_DVD_HasBookmark(((DirectShowPlayerBase * )this.directShowHelper));
+                    return DirectShowPlayerBase.dshow_DVD_HasBookmark((DirectShowPlayerBase*)this.directShowHelper);
             }
 
             return false;

@@ -6,7 +6,7 @@ namespace NativeUtilities
     {
         private unsafe IFilterGraph2* pGB;
 
-        public unsafe AnalogHDRecorder() : base() { this.pGB = null; }
+        public unsafe AnalogHDRecorder() { this.pGB = null; }
 
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }
@@ -18,7 +18,7 @@ namespace NativeUtilities
         public int videoPid;
         public int audioPid;
 
-        public ProgramInfo() : base() { }
+        public ProgramInfo() { }
     }
 
     public class EpgShowListing
@@ -31,7 +31,7 @@ namespace NativeUtilities
         public string duration;
         public int genre;
 
-        public EpgShowListing() : base() { }
+        public EpgShowListing() { }
     }
 
     public partial class BDARecorder
@@ -114,7 +114,7 @@ namespace NativeUtilities
 
         private string cardType;
 
-        public unsafe BDARecorder() : base() { this.rotID = 0; this.pGB = null; }
+        public unsafe BDARecorder() { this.rotID = 0; this.pGB = null; }
 
         public string StartRecording(string cardType, int board, string filename, System.IntPtr hwnd, GBPVR.Public.ChannelTuning channelTuning, int lnbLOF1, int lnbSwitch, int lnbLOF2, int diseqc, bool powered)
         {
@@ -166,7 +166,7 @@ namespace NativeUtilities
 
         private EEPROM eeprom;
 
-        public unsafe ConexantRecorder() : base() { this.pGB = null; this.tunerRequired = false; this.needEEPROM = true; this.rotID = 0; }
+        public unsafe ConexantRecorder() { this.pGB = null; this.tunerRequired = false; this.needEEPROM = true; this.rotID = 0; }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }
 
@@ -181,7 +181,7 @@ namespace NativeUtilities
         private int tuningType;
         private int channel;
 
-        public unsafe DirectPreviewHelper(int countryCode, int tuningType, int channel) : base()
+        public unsafe DirectPreviewHelper(int countryCode, int tuningType, int channel)
         {
             this.pPreview = null;
             this.usePVR350Playback = false;
@@ -196,37 +196,25 @@ namespace NativeUtilities
             if (this.pPreview == null)
             {
                 ownerWindow = (HWND__*)form.Handle.ToInt32();
-                unsafe
+                DirectPreview* directPreview = (DirectPreview*)NativeMethods.@new(496);
+                bool ___continue = false;
+                try
                 {
-                    DirectPreview* directPreview;
-                    directPreview = (DirectPreview*)NativeMethods.@new(496);
-                    bool ___continue = false;
-                    try
+                    if (directPreview != null)
                     {
-                        if (directPreview != null)
-                        {
-                            DirectPreview* directPreviewAnonymousQualifier;
-                            unsafe
-                            {
-                                directPreviewAnonymousQualifier = DirectPreview.ctor(directPreview, form.Handle.ToInt32(), 0, countryCode, tuningType, channel);
-                            }
-                            ___continue = true;
-                            this.pPreview = directPreviewAnonymousQualifier;
-                            return;
-                        }
-
-                        this.pPreview = null;
+                        this.pPreview = DirectPreview.ctor(directPreview, form.Handle.ToInt32(), 0, countryCode, tuningType, channel);
                         ___continue = true;
+                        return;
                     }
-                    finally
+
+                    this.pPreview = null;
+                    ___continue = true;
+                }
+                finally
+                {
+                    if (!___continue)
                     {
-                        if (!___continue)
-                        {
-                            unsafe
-                            {
-                                NativeMethods.delete((void*)directPreview);
-                            }
-                        }
+                        NativeMethods.delete(directPreview);
                     }
                 }
             }
@@ -236,39 +224,25 @@ namespace NativeUtilities
         {
             if (pPreview != null)
             {
-                System.IntPtr overlay = ( image as System.Drawing.Bitmap ).GetHbitmap();
-                unsafe
-                {
-                    HBITMAP__* pBitmap;
-                    pBitmap = (HBITMAP__ * )overlay.ToInt32();
-                    DirectPreview.overlayImage(pPreview, ownerWindow, pBitmap);
-                }
+                System.IntPtr overlay = (image as System.Drawing.Bitmap).GetHbitmap();
+                HBITMAP__* pBitmap = (HBITMAP__*)overlay.ToInt32();
+                DirectPreview.overlayImage(pPreview, ownerWindow, pBitmap);
             }
         }
 
         public unsafe void removeOverlay()
         {
-            unsafe
+            if (this.pPreview != null)
             {
-                DirectPreview* preview;
-                preview = this.pPreview;
-                if (preview != null)
-                {
-                    DirectPreview.removeOverlay(preview);
-                }
+                DirectPreview.removeOverlay(this.pPreview);
             }
         }
 
         public unsafe void SwitchToChannel(int channel)
         {
-            unsafe
+            if (this.pPreview != null)
             {
-                DirectPreview* preview;
-                preview = this.pPreview;
-                if (preview != null)
-                {
-                    DirectPreview.switchToChannel(preview, channel);
-                }
+                DirectPreview.switchToChannel(this.pPreview, channel);
             }
         }
 
@@ -281,17 +255,12 @@ namespace NativeUtilities
 
             uint color = 0x0001;
 
-            unsafe
+            if (this.pPreview != null)
             {
-                DirectPreview* preview;
-                preview = this.pPreview;
-                if (preview != null)
-                {
-                    color = DirectPreview.getTransparencyColor(preview);
-                }
+                color = DirectPreview.getTransparencyColor(this.pPreview);
             }
 
-            return System.Drawing.Color.FromArgb((int)(color >> 16) & 0xff, (int)(color >> 8) & 0xff, (int)(color) & 0xff);
+            return System.Drawing.Color.FromArgb((int)(color >> 16) & 0xff, (int)(color >> 8) & 0xff, (int)color & 0xff);
         }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
     }

@@ -61,10 +61,7 @@ namespace std
         [System.Runtime.CompilerServices.SpecialName]
         public static unsafe void Move(NativeIterator* pThis, NativeIterator* _Pr2)
         {
-            unsafe
-            {
-                pair.op_Move((pair*)pThis, (pair*)_Pr2);
-            }
+            pair.op_Move((pair*)pThis, (pair*)_Pr2);
         }
     }
 }
