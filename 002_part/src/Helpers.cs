@@ -104,14 +104,14 @@ namespace NativeUtilities
             System.IntPtr buffer32 = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(code);
             byte* lpCode = (byte*)buffer32.ToPointer();
 
-            byte* _tmp_string = lpCode;
+            byte* next = lpCode;
 
-            int index;
-            for (index = 0; *_tmp_string++ != '\0'; index += 1)
+            int length;
+            for (length = 0; *next++ != '\0'; length += 1)
             {
             }
 
-            NativeMethods.blaster_send(NativeMethods.myHandle, index, lpCode);
+            NativeMethods.blaster_send(NativeMethods.myHandle, length, lpCode);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer32);
         }
         public void Dispose() { System.GC.SuppressFinalize(this); Cleanup(); }
@@ -191,20 +191,20 @@ namespace NativeUtilities
 
             if (wPos + size > 1000000)
             {
-                int temp = 1000000 - wPos;
-                int temp2 = size - temp;
+                int toEnd = 1000000 - wPos;
+                int fromStart = size - toEnd;
 
-                for (int j = 0; j < temp; j++)
+                for (int j = 0; j < toEnd; j++)
                 {
                     bArray[j] = ringBufferCtrl->bStream[j + ringBufferCtrl->wPos];
                 }
 
-                for (int k = 0; k < temp2; k++)
+                for (int k = 0; k < fromStart; k++)
                 {
-                    bArray[k + temp] = ringBufferCtrl->bStream[k];
+                    bArray[k + toEnd] = ringBufferCtrl->bStream[k];
                 }
 
-                ringBufferCtrl->wPos = temp2;
+                ringBufferCtrl->wPos = fromStart;
             }
             else
             {

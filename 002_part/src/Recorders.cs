@@ -197,22 +197,22 @@ namespace NativeUtilities
             {
                 ownerWindow = (HWND__*)form.Handle.ToInt32();
                 DirectPreview* directPreview = (DirectPreview*)NativeMethods.@new(496);
-                bool ___continue = false;
+                bool constructed = false;
                 try
                 {
                     if (directPreview != null)
                     {
                         this.pPreview = DirectPreview.ctor(directPreview, form.Handle.ToInt32(), 0, countryCode, tuningType, channel);
-                        ___continue = true;
+                        constructed = true;
                         return;
                     }
 
                     this.pPreview = null;
-                    ___continue = true;
+                    constructed = true;
                 }
                 finally
                 {
-                    if (!___continue)
+                    if (!constructed)
                     {
                         NativeMethods.delete(directPreview);
                     }
