@@ -381,7 +381,7 @@ namespace GBPVR.RSS
 			ArrayList sortParams = new ArrayList(sAttr.Split(','));
 						
 			if (myScheduledRecordings is ArrayList)
-				((ArrayList)(object) myScheduledRecordings).Sort(new RecordingComparer(sortParams, channelCache));
+				((ArrayList) myScheduledRecordings).Sort(new RecordingComparer(sortParams, channelCache));
 
 			rssArray = new ArrayList();
 
@@ -389,7 +389,7 @@ namespace GBPVR.RSS
 			{
 				
 				ScheduledRecording schedRec = (ScheduledRecording) oSchedRec;
-				int recStatus = (int) Math.Pow(2,(int) schedRec.getRecordingStatus());
+				int recStatus = (int) Math.Pow(2,schedRec.getRecordingStatus());
 				
 				// get recording status from recording status bar
 				if ( (recordingTypeFilter & recStatus) == 0)
@@ -774,7 +774,7 @@ namespace GBPVR.RSS
 
 		private void checkRecordingType(ref int recordingTypeFilter, int value, bool Selected)
 		{
-			int valueRec = (int) Math.Pow(2,(int) value);
+			int valueRec = (int) Math.Pow(2,value);
 			
 			if (Selected == true)
 			{

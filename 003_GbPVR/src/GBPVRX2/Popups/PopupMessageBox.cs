@@ -249,9 +249,9 @@ namespace GBPVRX2.Popups
 				if (activating || deactivating){
 					double currentAnimationTime = GBPVRX2.SkinHelper2.GetAnimationTime() - animationStartTime;
 					if (currentAnimationTime < animationDuration){
-						float animationStage = (int)((currentAnimationTime / animationDuration) * (double)100);
+						float animationStage = (int)((currentAnimationTime / animationDuration) * 100);
 						if (deactivating){
-							animationStage = 100 - (int)((currentAnimationTime / animationDuration) * (double)100);
+							animationStage = 100 - (int)((currentAnimationTime / animationDuration) * 100);
 						}
 						Logger.Verbose("AnimationStage: " + animationStage);
 						foreach (GBPVRUiElement e in renderList){
