@@ -41,7 +41,7 @@ namespace GBPVR.Tests
       <DrawTextWithOutline loc='50,22' size='50,26' align='Center' valign='Center' text='XX' textStyle='Title' borderColor='Yellow' outlineWidth='2' />
       <DrawRect loc='50,50' size='40,40' fillColor='Black' visible='@hidden' />
     </CompositeImage>
-    <CompositeImage name='Gap' size='10,10'>
+    <CompositeImage name='MissingFile' size='10,10'>
       <DrawImage loc='0,0' size='50,50' filename='gone.png' />
       <DrawRect loc='50,50' size='50,50' fillColor='Red' />
     </CompositeImage>
@@ -140,7 +140,7 @@ namespace GBPVR.Tests
             Assert.Equal(new Size(720, 576), skin.getNamedImagePixelSize("Nothing"));
             Assert.Equal(new Size(20, 20), skin.getNamedImage("Nothing", new Hashtable()).Size);
             // an image file that the skin names and lacks is left out, and the rest is drawn
-            Assert.Equal(Color.Red.ToArgb(), ((Bitmap)skin.getNamedImage("Gap", new Hashtable())).GetPixel(54, 43).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), ((Bitmap)skin.getNamedImage("MissingFile", new Hashtable())).GetPixel(54, 43).ToArgb());
         }
 
         public static int CountPixels(Bitmap image, Rectangle area, Func<Color, bool> match)
