@@ -132,10 +132,28 @@ namespace GBPVR.Tests
             Assert.Single(Items(deleted));
             Assert.Equal("In-Progress_Recordings", Load(new RSS().genRss(false, "in-progress", null, false, LocalIP, false)).SelectSingleNode("/rss/channel/title").InnerText);
 
+            // requests served at the same time each get their own feed back
+            Exception failure = null;
+            Thread[] requests = Array.ConvertAll(new string[] { "deleted", "in-progress" }, filter => new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 20; i++)
+                        Assert.Equal(filter, Load(new RSS().genRss(false, filter, null, false, LocalIP, false)).SelectSingleNode("/rss/channel/title").InnerText.Replace("_Recordings", "").ToLower());
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            }));
+            Array.ForEach(requests, request => request.Start());
+            Array.ForEach(requests, request => request.Join());
+            Assert.Null(failure);
+
             XmlDocument none = Load(new RSS().genRss(false, "conflict", null, false, LocalIP, false));
             Assert.Equal("No Feeds Available For: conflict", none.SelectSingleNode("/rss/channel/title").InnerText);
             Assert.Equal("No items found.", Items(none)[0]["description"].InnerText);
-            Assert.False(File.Exists(Path.Combine(install, "rss.xml")));
+            Assert.Empty(Directory.GetFiles(install, "rss*.xml"));
 
             // an unknown filter is taken as none
             Directory.CreateDirectory(Path.Combine(install, "web", "public"));

@@ -265,7 +265,7 @@ namespace GBPVR.RSS
 					}
 					else
 					{
-						string sFile = Path.Combine(GetInstallDir(), "rss.xml");
+						string sFile = Path.Combine(GetInstallDir(), "rss" + Guid.NewGuid().ToString("N") + ".xml");
 						rss.Write(sFile);
 						FileStream fsReadXML = new FileStream(sFile,System.IO.FileMode.Open);
 						StreamReader sXMLRead = new StreamReader(fsReadXML);
@@ -289,7 +289,7 @@ namespace GBPVR.RSS
 					item.Guid = itemGuid;
 					item.PubDate = System.DateTime.Now;
 					rss_channel.Items.Add(item);
-					string sFile = Path.Combine(GetInstallDir(), "rss.xml");
+					string sFile = Path.Combine(GetInstallDir(), "rss" + Guid.NewGuid().ToString("N") + ".xml");
 					rss.Write(sFile);
 					FileStream fsReadXML = new FileStream(sFile,System.IO.FileMode.Open);
 					StreamReader sXMLRead = new StreamReader(fsReadXML);
@@ -797,13 +797,13 @@ namespace GBPVR.RSS
 			FileStream fsReadXML = new FileStream(temp,System.IO.FileMode.Open);
 			StreamReader sr = new StreamReader(fsReadXML);
 			string sIP = sr.ReadToEnd();
+			sr.Close(); 
+			fsReadXML.Close();
+			File.Delete(temp);
 			int iStartPos = sIP.IndexOf("<h1>Your IP");
 			int iEndPos = sIP.IndexOf("</", iStartPos);
 			string sIPAddress = sIP.Substring(iStartPos+15, iEndPos-iStartPos-15);
 			string sTrimIP = sIPAddress.TrimEnd("<>brh1 ".ToCharArray());
-			sr.Close(); 
-			fsReadXML.Close();
-			File.Delete(temp);
 
 			return "http://" + sTrimIP.Trim();
 
