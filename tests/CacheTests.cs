@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using GBPVR.Public;
 using GBPVRX2;
 using Microsoft.Win32;
@@ -69,6 +70,29 @@ namespace GBPVR.Tests
             File.WriteAllText(Path.Combine(data, "notes.txt"), "not an image");
             Assert.Equal(0, ((Bitmap)ThumbnailCache.GetThumnail(Path.Combine(data, "notes.txt"))).GetPixel(60, 60).A);
             Assert.Single(Directory.GetFiles(Path.Combine(data, "thumbnails")));
+
+            // a saved thumbnail that doesn't load is made again
+            string blue = Path.Combine(data, "café.png");
+            string red = Path.Combine(data, "cafè.png");
+            SaveImage(blue, 120, 120, Color.Blue, ImageFormat.Png);
+            SaveImage(red, 120, 120, Color.Red, ImageFormat.Png);
+            ThumbnailCache.GetThumnail(blue);
+            foreach (string file in Directory.GetFiles(Path.Combine(data, "thumbnails")))
+                if (file != saved[0]) File.WriteAllText(file, "not an image");
+            Assert.True(((Bitmap)ThumbnailCache.GetThumnail(blue)).GetPixel(60, 60).B > 200);
+
+            // names that differ only outside ASCII have a thumbnail each
+            Assert.True(((Bitmap)ThumbnailCache.GetThumnail(red)).GetPixel(60, 60).R > 200);
+
+            // without a data folder in the registry they go in the program's folder
+            key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\solridor");
+            key.DeleteValue("DataDir");
+            key.Close();
+            typeof(ThumbnailCache).GetField("dataDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            string programThumbnails = Path.Combine(Path.GetDirectoryName(typeof(ThumbnailCache).Assembly.Location), "thumbnails");
+            ThumbnailCache.GetThumnail(red);
+            Assert.True(Directory.Exists(programThumbnails));
+            Directory.Delete(programThumbnails, true);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace GBPVRX2
             string[] sByte = new string[16];
             MD5 md5 = new MD5CryptoServiceProvider( );
             byte[] bytValue, bytHash;
-            bytValue = System.Text.Encoding.ASCII.GetBytes( sDataToHash );
+            bytValue = System.Text.Encoding.UTF8.GetBytes( sDataToHash );
             bytHash = md5.ComputeHash( bytValue );
             for (int i=0; i < bytHash.Length; i++)
             {
@@ -46,7 +46,7 @@ namespace GBPVRX2
             if (dataDirectory == null)
             {
                 string currentDirectory = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-                currentDirectory = currentDirectory.Substring(0, currentDirectory.LastIndexOf(Path.DirectorySeparatorChar));
+                currentDirectory = currentDirectory.Substring(0, currentDirectory.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 dataDirectory = currentDirectory;
                 try
                 {
@@ -81,9 +81,9 @@ namespace GBPVRX2
                     loadImage=false;
                 }
 
-                if (loadImage)
+                Image image = loadImage ? SkinHelper.loadImageFromFile((dataDirectory + "thumbnails\\" + destFile + ".jpg").Replace('\\', Path.DirectorySeparatorChar)) : null;
+                if (image != null)
                 {
-                    Image image = SkinHelper.loadImageFromFile((dataDirectory + "thumbnails\\" + destFile + ".jpg").Replace('\\', Path.DirectorySeparatorChar));
                     thumbnailCache[sourceFile] = image;
                     thumbnailDisposeQueue.Enqueue(image);
                     while (thumbnailDisposeQueue.Count > 200)
@@ -121,6 +121,7 @@ namespace GBPVRX2
                 Directory.CreateDirectory(Path.GetDirectoryName(thumbnailFile));
                 thumbnail.Save(thumbnailFile, ImageFormat.Jpeg);
             }
+            g.Dispose();
             return thumbnail;
 		}
 	}
