@@ -18,6 +18,7 @@ namespace GBPVR.Tests
   <NamedColors>
     <NamedColor name='Accent' color='#80FF0000' />
     <NamedColor name='Fade' color='Vertical:#000000-#FFFFFF' />
+    <NamedColor name='Bell' color='Vertical:SigmaBell:#000000-#FFFFFF' />
   </NamedColors>
   <NamedValues><NamedValue name='Radius' value='2' /></NamedValues>
   <CommonImages>
@@ -118,6 +119,11 @@ namespace GBPVR.Tests
             Assert.Equal(Color.FromArgb(128, 255, 0, 0), skin.getNamedColor("Accent"));
             Assert.Equal(Color.FromArgb(0x12, 0x34, 0x56), skin.getNamedColor("#123456"));
             Assert.IsType<LinearGradientBrush>(skin.getNamedBrush("Fade"));
+            // a sigma bell is lightest in the middle, and starts and ends with the first colour
+            Bitmap bell = new Bitmap(10, 100);
+            Graphics.FromImage(bell).FillRectangle(skin.getNamedBrush("Bell", new Rectangle(0, 0, 10, 100)), 0, 0, 10, 100);
+            Assert.True(bell.GetPixel(5, 98).R < 60);
+            Assert.Equal(Color.Black.ToArgb(), ((LinearGradientBrush)skin.getNamedBrush("Bell")).LinearColors[0].ToArgb());
             Font title = skin.getNamedFont("Title");
             Assert.Equal(40 * 576 / 400.0, title.Size, 3);
             Assert.True(title.Bold);
@@ -130,7 +136,7 @@ namespace GBPVR.Tests
         [Fact]
         public void FallsBackWhereTheSkinLacksAnEntry()
         {
-            MakeTestSkin();
+            string root = MakeTestSkin();
             SkinHelper2 skin = new SkinHelper2(@"screens\screen.xml");
 
             Assert.Equal(new RectangleF(1, 2, 3, 4), skin.getNamedImageElementRects("Frame")["Inner"]);
@@ -141,6 +147,11 @@ namespace GBPVR.Tests
             Assert.Equal(new Size(20, 20), skin.getNamedImage("Nothing", new Hashtable()).Size);
             // an image file that the skin names and lacks is left out, and the rest is drawn
             Assert.Equal(Color.Red.ToArgb(), ((Bitmap)skin.getNamedImage("MissingFile", new Hashtable())).GetPixel(54, 43).ToArgb());
+            // a file that isn't an image loads as none, and isn't held open
+            string notes = Path.Combine(root, "Test", "screens", "notes.png");
+            File.WriteAllText(notes, "not an image");
+            Assert.Null(skin.loadImageFromFile("notes.png"));
+            File.Open(notes, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         }
 
         public static int CountPixels(Bitmap image, Rectangle area, Func<Color, bool> match)

@@ -71,6 +71,7 @@ namespace GBPVRX2
 			logTranslations=false;
 			RegistryKey r2=Registry.CurrentUser.CreateSubKey("Software\\solridor");
 			int LogTranslations=(int)r2.GetValue("LogTranslations", 0);  
+			r2.Close();
 			if (LogTranslations == 1) {
 				logTranslations=true;
 				if (translationLogWriter==null) {
@@ -159,10 +160,8 @@ namespace GBPVRX2
 				}
 
 				if (File.Exists(filename)) {
-					FileStream f=new FileStream(filename, FileMode.Open, FileAccess.Read);
+					MemoryStream f=new MemoryStream(File.ReadAllBytes(filename));
 					returnableImage=System.Drawing.Image.FromStream(f);
-                    f.Close();
-                    f.Dispose();
 				}
 			} catch (Exception e) {
 				GBPVR.Public.Logger.Warning("Unexpected error in SkinHelper.loadImageFromFile("+filename+"): "+e.ToString());
@@ -244,7 +243,7 @@ namespace GBPVRX2
 					// plus sigma bell?
 					bool sigmabell=false;
 					if (rest.IndexOf(":")!=(-1)) {
-						if (rest.Substring(0, rest.IndexOf("-"))=="SigmaBell") {
+						if (rest.Substring(0, rest.IndexOf(":"))=="SigmaBell") {
 							sigmabell=true;
 						}
 						rest=rest.Substring(rest.IndexOf(":")+1);
@@ -305,7 +304,7 @@ namespace GBPVRX2
 					} else if (theColor.StartsWith("BackwardDiagonal")) {
 						gradientDirection=LinearGradientMode.BackwardDiagonal;
 					}
-					string rest=theColor.Substring(theColor.IndexOf(":")+1);
+					string rest=theColor.Substring(theColor.LastIndexOf(":")+1);
 					Color col1=this.getNamedColor(rest.Substring(0, rest.IndexOf("-")));
 					Color col2=this.getNamedColor(theColor.Substring(theColor.IndexOf("-")+1));
 
@@ -999,12 +998,15 @@ namespace GBPVRX2
 						if (fillColor!="Transparent") {
 							Brush b=new System.Drawing.SolidBrush(this.getNamedColor(fillColor));
 							g.FillRectangle(b, x, y, sizeWi, sizeHi);
+							b.Dispose();
 						}
 
 						if (childNode.Attributes.GetNamedItem("borderColor")!=null) {
 							String rectBorderColor=childNode.Attributes.GetNamedItem("borderColor").InnerText;
 							int rectBorderWidth = (int) (((float) image.Width)/100 * float.Parse(childNode.Attributes.GetNamedItem("borderWidth").InnerText, NumberFormatInfo.InvariantInfo));
-							g.DrawRectangle(new System.Drawing.Pen(this.getNamedColor(rectBorderColor), rectBorderWidth), x, y, sizeWi, sizeHi);
+							Pen rectBorderPen=new System.Drawing.Pen(this.getNamedColor(rectBorderColor), rectBorderWidth);
+							g.DrawRectangle(rectBorderPen, x, y, sizeWi, sizeHi);
+							rectBorderPen.Dispose();
 						}
 						continue;
 					case "DrawRoundedRect":
@@ -1067,7 +1069,11 @@ namespace GBPVRX2
 							fillBrush=new System.Drawing.SolidBrush(this.getNamedColor(fillColor));
 						}
 
-						this.DrawRoundRect(g, new System.Drawing.Pen(borderBrush, borderWidth), fillBrush, x, y, sizeWi, sizeHi, radius);
+						Pen borderPen=new System.Drawing.Pen(borderBrush, borderWidth);
+						this.DrawRoundRect(g, borderPen, fillBrush, x, y, sizeWi, sizeHi, radius);
+						borderPen.Dispose();
+						borderBrush.Dispose();
+						fillBrush.Dispose();
 						continue;
 					case "DrawTextWithOutline":
 					case "DrawText":
@@ -1241,9 +1247,8 @@ namespace GBPVRX2
 									GBPVR.Public.Logger.Verbose("file not found");
 									continue;
 								}
-								FileStream stream=new FileStream(filepath, FileMode.Open, FileAccess.Read);
+								MemoryStream stream=new MemoryStream(File.ReadAllBytes(filepath));
 								tempImage2=System.Drawing.Image.FromStream(stream);
-                                stream.Close();
 								if (tempImage2 != null) {
 									imageCache[cacheKey]=tempImage2;
 								}
@@ -1286,6 +1291,7 @@ namespace GBPVRX2
 
 			}
 
+			g.Dispose();
 			return image;
 		}
 
