@@ -264,6 +264,9 @@ namespace GBPVR.Tests
             list.setItemList(new ArrayList());
             list.suggestSelectionIndex(0);
             Assert.Equal(0, list.getSelectedItemIndex());
+
+            list.setMMCMode(false);
+            Assert.Equal(UiList.ViewMode.MODE_DETAILS, list.getViewMode());
         }
 
         [Fact]
@@ -314,8 +317,12 @@ namespace GBPVR.Tests
             Assert.True(simple.OnUiDoubleClick(Centre((GBPVRUiElement)renderList[2])));
             Assert.Same(simple.getItemList()[2], callback.activated[1]);
             simple.setItemList(new ArrayList());
+            simple.OnKeyDown(new KeyEventArgs(Keys.PageDown));
             simple.OnKeyDown(new KeyEventArgs(Keys.Enter));
             Assert.Equal(2, callback.activated.Count);
+            Assert.Equal(0, simple.getSelectedItemIndex());
+            simple.suggestSelectionIndex(2);
+            Assert.Equal(0, simple.getSelectedItemIndex());
         }
     }
 }

@@ -159,6 +159,11 @@ namespace GBPVR.Tests
             screen.SetMmc(false);
             Assert.Equal(UiList.ViewMode.MODE_ICON, screen.List.getViewMode());
             Assert.Equal(1 + 16 + 2, screen.GetRenderList().Count);
+
+            // made again, the screen lets go of the list it had, as the switches do
+            helper.calls.Clear();
+            screen.Reinitialise();
+            Assert.StartsWith("DisposeResources", (string)Assert.Single(helper.calls));
         }
 
         [Fact]

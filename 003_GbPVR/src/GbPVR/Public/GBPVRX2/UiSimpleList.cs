@@ -202,7 +202,7 @@ namespace GBPVRX2.UiSupport
             }
             else
             {
-                selectedIndex = itemList.Count + containerList.Count - 1;
+                selectedIndex = Math.Max(0, itemList.Count + containerList.Count - 1);
             }
 
             try
@@ -364,6 +364,7 @@ namespace GBPVRX2.UiSupport
                         {
                             Graphics g = Graphics.FromImage(uiElement.image);
                             g.Clear(Color.Transparent);
+                            g.Dispose();
                             Logger.Verbose("Redrawing image....");
                             skinHelper2.getNamedImage(uiElement.image, listName, itemProperties);
                         }
@@ -402,7 +403,7 @@ namespace GBPVRX2.UiSupport
             selectedIndex = selectedIndex + (detailsViewRows - 1);
             if (selectedIndex >= containerList.Count + itemList.Count - 1)
             {
-                selectedIndex = containerList.Count + itemList.Count - 1;
+                selectedIndex = Math.Max(0, containerList.Count + itemList.Count - 1);
             }
         }
 

@@ -145,6 +145,10 @@ namespace GBPVRX2
             }
             imageSize = skinHelper2.getNamedImageRelativeSize("ListBackground");
 
+            if (uiList != null)
+            {
+                uiList.Dispose();
+            }
             uiList = new UiList(skinHelper2, "item list", skinHelper2.getPlacementRect("ListBackground"), this, null);
             PopulateListWidget();
         }

@@ -57,6 +57,7 @@ namespace GBPVRX2.UiSupport
             {
                 Graphics g = Graphics.FromImage(staticUiElement.image);
                 g.Clear(Color.Transparent);
+                g.Dispose();
                 skinHelper.getNamedImage(staticUiElement.image, compositeImageName, args);
                 staticUiElement.forceRefresh = true;
                 hash = newHash;

@@ -187,7 +187,7 @@ namespace GBPVRX2.UiSupport
 		/// <param name="mmcMode"></param>
 		public void setMMCMode(bool mmcMode) {
 			this.mmcMode = mmcMode;
-			this.viewMode = ViewMode.MODE_MMC_BUTTONS;
+			this.viewMode = mmcMode ? ViewMode.MODE_MMC_BUTTONS : ViewMode.MODE_DETAILS;
 		}
 		
 		public void AboutToBecomeVisible() {
@@ -458,6 +458,7 @@ namespace GBPVRX2.UiSupport
 
                                 Graphics itemGraphics = Graphics.FromImage(element.image);
                                 itemGraphics.Clear(Color.Transparent);
+                                itemGraphics.Dispose();
 
                                 Logger.Verbose("Redrawing image....");
                                 skinHelper2.getNamedImage(element.image, imageName, args);
@@ -774,6 +775,7 @@ namespace GBPVRX2.UiSupport
 
                                 Graphics itemGraphics = Graphics.FromImage(element.image);
                                 itemGraphics.Clear(Color.Transparent);
+                                itemGraphics.Dispose();
 
                                 Logger.Verbose("Redrawing image....");
                                 skinHelper2.getNamedImage(element.image, imageName, args);
@@ -950,6 +952,7 @@ namespace GBPVRX2.UiSupport
                             {
                                 Graphics itemGraphics = Graphics.FromImage(element.image);
                                 itemGraphics.Clear(Color.Transparent);
+                                itemGraphics.Dispose();
 
                                 Logger.Verbose("Redrawing image....");
                                 skinHelper2.getNamedImage(element.image, imageName, args);
@@ -1189,6 +1192,7 @@ namespace GBPVRX2.UiSupport
                             {
                                 Graphics itemGraphics = Graphics.FromImage(element.image);
                                 itemGraphics.Clear(Color.Transparent);
+                                itemGraphics.Dispose();
 
                                 Logger.Verbose("Redrawing image....");
                                 skinHelper2.getNamedImage(element.image, imageName, args);
@@ -1285,7 +1289,7 @@ namespace GBPVRX2.UiSupport
 						args["@previewImage"] = mmcNextInactiveImage;
 						args["@thumbnail"] = mmcNextInactiveImage;
 
-						if((mmcViewVisibleIndex+10) < (containerList.Count+itemList.Count-1)) {
+						if((mmcViewVisibleIndex+10) < (containerList.Count+itemList.Count)) {
 							args["@previewImageDesc"] = "next active";
 							args["@previewImage"] = mmcNextActiveImage;
 							args["@thumbnail"] = mmcNextActiveImage;
@@ -1350,6 +1354,7 @@ namespace GBPVRX2.UiSupport
                     GBPVRUiElement button = (GBPVRUiElement)inactiveButtonElements[renderIndex];
                     Graphics itemGraphics = Graphics.FromImage(button.image);
                     itemGraphics.Clear(Color.Transparent);
+                    itemGraphics.Dispose();
 
                     skinHelper2.getNamedImage(button.image, "MMCButtonNormal", args);
                     button.forceRefresh = true;
@@ -1364,6 +1369,7 @@ namespace GBPVRX2.UiSupport
                         selectedButtonHash = hashString;
                         Graphics itemGraphics = Graphics.FromImage(selectedButtonElement.image);
                         itemGraphics.Clear(Color.Transparent);
+                        itemGraphics.Dispose();
 
                         skinHelper2.getNamedImage(selectedButtonElement.image, "MMCButtonSelected", args);
                         selectedButtonElement.forceRefresh = true;
@@ -1449,6 +1455,7 @@ namespace GBPVRX2.UiSupport
                     {
                         Graphics itemGraphics = Graphics.FromImage(itemPosElement.image);
                         itemGraphics.Clear(Color.Transparent);
+                        itemGraphics.Dispose();
                         lastItemPosHash = itemPos;
                         Hashtable args = new Hashtable();
                         args["@positionText"] = itemPos;

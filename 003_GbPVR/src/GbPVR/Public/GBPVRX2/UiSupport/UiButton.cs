@@ -97,9 +97,11 @@ namespace GBPVRX2.UiSupport
             args["@buttonText"] = name;
             Graphics g= Graphics.FromImage(normalImage);
             g.Clear(Color.Transparent);
+            g.Dispose();
 
             g = Graphics.FromImage(selectedImage);
             g.Clear(Color.Transparent);
+            g.Dispose();
 
             skinHelper2.getNamedImage(normalImage, normalButtonImageName, args);
             skinHelper2.getNamedImage(selectedImage, selectedButtonImageName, args);
